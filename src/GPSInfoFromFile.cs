@@ -70,7 +70,7 @@ namespace Plotier001
             {
                 get
                 {
-                    return dd + mm / 60.0 + ss / 3600.0;
+                    return (r == "S" || r == "W" ? -1 : 1) * (dd + mm / 60.0 + ss / 3600.0);
                 }
             }
         }

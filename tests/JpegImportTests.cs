@@ -28,7 +28,7 @@ namespace Plotier001.Tests
         }
 
         [Fact]
-        public void JpegWithGpsBecomesPinAtPhotoPositionWithThumbnail()
+        public void JpegWithGpsBecomesPinAtPhotoPositionInItsHemisphereWithThumbnail()
         {
             var b = data("gps.jpg");
             var jpeg = new JpegGps();
@@ -47,6 +47,14 @@ namespace Plotier001.Tests
             }, message => { throw new Exception(message); });
             Assert.Equal(200, width);
             Assert.Equal(150, height);
+
+            // S and W: the southern and western hemispheres.
+            b = data("south_west.jpg");
+            jpeg = new JpegGps();
+            jpeg.ProcessFile(new MemoryStream(b));
+            pin = import(b, jpeg);
+            Assert.Equal(-(22 + 54 / 60.0 + 30 / 3600.0), pin.Latitude, 6);
+            Assert.Equal(-(43 + 11 / 60.0 + 47 / 3600.0), pin.Longitude, 6);
         }
 
         [Fact]
