@@ -1,0 +1,24 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace Plotier001
+{
+    public partial class ChildWindowEditdesc : ChildWindow
+    {
+        public ChildWindowEditdesc()
+        {
+            InitializeComponent();
+        }
+
+        private void OKButton_Click(object sender, RoutedEventArgs e)
+        {
+            this.DialogResult = true;
+        }
+
+        private void CancelButton_Click(object sender, RoutedEventArgs e)
+        {
+            this.DialogResult = false;
+        }
+    }
+}
