@@ -58,12 +58,19 @@ namespace Plotier001.Tests
         }
 
         [Fact]
-        public void JpegWithoutGpsHasNoImageInfo()
+        public void JpegWithoutGpsPositionHasNoDigest()
         {
             var jpeg = new JpegGps();
             Assert.True(jpeg.ProcessFile(new MemoryStream(data("nogps.jpg"))));
             Assert.Null(jpeg.ImageInfo);
             Assert.Equal("(no GPS info)", jpeg.DigestResult);
+
+            // A GPS directory without latitude and longitude.
+            jpeg = new JpegGps();
+            Assert.True(jpeg.ProcessFile(new MemoryStream(data("no_position.jpg"))));
+            Assert.Null(jpeg.ImageInfo.GpsLat);
+            Assert.Equal("(no GPS info)", jpeg.DigestResult);
+            Assert.Equal("(no GPS info)", jpeg.DigestResult2);
         }
 
         [Fact]
@@ -74,6 +81,15 @@ namespace Plotier001.Tests
             string failure = null;
             Util.LoadJpeg(new MemoryStream(b), pic => { throw new Exception("decoded"); }, message => failure = message);
             Assert.NotNull(failure);
+        }
+
+        [Fact]
+        public void JpegThatEndsBeforeItsImageDataFailsInsteadOfHanging()
+        {
+            var b = data("gps.jpg");
+            Array.Resize(ref b, 4 + (b[4] << 8 | b[5]));
+            var read = System.Threading.Tasks.Task.Factory.StartNew(() => new JpegGps().ProcessFile(new MemoryStream(b)));
+            Assert.Throws<AggregateException>(() => read.Wait(10000));
         }
     }
 }

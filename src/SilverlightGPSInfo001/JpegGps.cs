@@ -178,7 +178,7 @@ namespace SilverlightGPSInfo001
                         ImageInfo.GpsLong = getDoubleThree(Format, ComponentSize, valuePtr);
                         break;
                     case (int)tags.TAG_GPS_ALT:
-                        ImageInfo.GpsAltt = getDoubleThree(Format, ComponentSize, valuePtr);
+                        ImageInfo.GpsAltt = new double[] { ConvertAnyFormat(exifSection, valuePtr, Format) };
                         break;
                 }
             }
@@ -265,6 +265,9 @@ namespace SilverlightGPSInfo001
             int a=0;
             while(true) {
                 int c=infile.ReadByte();
+                if(c < 0) {
+                    throw new Exception("Premature end of file?");
+                }
                 if(c != 255 && a == 255) {
                     return (markers)c;
                 }
@@ -337,7 +340,7 @@ namespace SilverlightGPSInfo001
 
         public string DigestResult {
             get {
-                if(ImageInfo == null) {
+                if(ImageInfo == null || ImageInfo.GpsLat == null || ImageInfo.GpsLong == null) {
                     return "(no GPS info)";
                 }
 
@@ -349,7 +352,7 @@ namespace SilverlightGPSInfo001
 
         public string DigestResult2 {
             get {
-                if(ImageInfo == null) {
+                if(ImageInfo == null || ImageInfo.GpsLat == null || ImageInfo.GpsLong == null) {
                     return "(no GPS info)";
                 }
 

@@ -221,10 +221,10 @@ namespace Plotier001
                     MessageBoxButton.OKCancel);
                 if (m1 == MessageBoxResult.OK)
                 {
-                    plots.Remove(pin);
                     Location l;
                     if (Map.TryViewportPointToLocation(e.GetPosition(Map), out l))
                     {
+                        plots.Remove(pin);
                         pin.Latitude = l.Latitude;
                         pin.Longitude = l.Longitude;
                         plots.Add(pin);
@@ -398,6 +398,8 @@ Plotier Version "+assemblyShortName.Version+@"
                         }
                         this.Dispatcher.BeginInvoke(() =>
                         {
+                            this.UpdatePins();
+                            this.Cursor = Cursors.Arrow;
                             status.Close();
                         });
                     });
