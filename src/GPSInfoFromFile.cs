@@ -49,8 +49,8 @@ namespace Plotier001
 
             MySinglePinn mySinglePinn = new MySinglePinn()
             {
-                Latitude = pLat.per,
-                Longitude = pLong.per,
+                Latitude = pLat.DecimalDegrees,
+                Longitude = pLong.DecimalDegrees,
                 Name = "fromJpeg" + dateTime.ToString("yyyyMMddHHmmss"),
                 Description = description ?? "",
                 smallJpegImage=imageData,
@@ -66,7 +66,7 @@ namespace Plotier001
             public double mm { get; set; }
             public double ss { get; set; }
 
-            public double per
+            public double DecimalDegrees
             {
                 get
                 {
