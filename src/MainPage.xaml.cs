@@ -152,7 +152,7 @@ namespace Plotier001
                 foreach (var o in plots.GetPinns().Select((pin, index) => new { pin = pin, index = index }))
                 {
                     Image img = new Image();
-                    img.Source = Util.GetAlphaPin((char)(o.index+(int)'A'));
+                    img.Source = Util.GetAlphaPin((char)(o.index+'A'));
                     img.Width=40;
                     img.Height=40;
                     img.MouseLeftButtonDown += new MouseButtonEventHandler(pinn_MouseLeftButtonDown);

@@ -38,7 +38,7 @@ namespace Plotier001
         bool isUrlChar(char ch)
         {
             // http://[7bit_ascii_byte]+
-            return ch>32 && ch!='"' && ch!='"';
+            return ch>32 && ch!='"';
         }
 
         string getUrlSub(string header) {
